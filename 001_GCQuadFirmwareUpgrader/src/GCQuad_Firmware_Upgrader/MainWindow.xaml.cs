@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using DeviceNet.Channels.MTP;
-using DeviceNet.Common.FileManagement;
 using DeviceNet.Devices;
 using DeviceNet.Devices.GCQ;
 using GCQuad_Firmware_Upgrader.Properties;
@@ -82,9 +81,9 @@ namespace GCQuad_Firmware_Upgrader
 
             this.Closing += new System.ComponentModel.CancelEventHandler(WindowClosing);
 
-            GetUpgradeInfo();
-
             manager = new DeviceManager(() => { return new MTPChannel(); });
+
+            GetUpgradeInfo();
 
             this.SerialNumber.Content = mSerialNumber;
             this.OldVersion.Content = mOldVersion.TivaVersion;
