@@ -18,17 +18,14 @@ namespace DeviceNet.Devices.GCQ
             DelayTapMask = new List<int>();
         }
 
-        /// <summary>
-        /// These return and read a GCQRailData, not this type.
-        /// </summary>
-        public static GCQRailData Open(string filename)
+        public static GCQLVDSCameraData Open(string filename)
         {
             return Open(File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read));
         }
 
-        public static GCQRailData Open(Stream stream)
+        public static GCQLVDSCameraData Open(Stream stream)
         {
-            GCQRailData data = new GCQRailData();
+            GCQLVDSCameraData data = new GCQLVDSCameraData();
 
             using (JsonTextReader reader = new JsonTextReader(new StreamReader(stream)))
             {
