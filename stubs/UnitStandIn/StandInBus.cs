@@ -14,8 +14,7 @@ namespace UnitStandIn
         /// </summary>
         public void Attach(string deviceID, StandInUnit unit)
         {
-            lock (mAttached)
-                mAttached[deviceID] = unit;
+            mAttached[deviceID] = unit;
         }
 
         public StandInChannel CreateChannel()
@@ -25,15 +24,13 @@ namespace UnitStandIn
 
         internal string[] DeviceIDs()
         {
-            lock (mAttached)
-                return mAttached.Keys.ToArray();
+            return mAttached.Keys.ToArray();
         }
 
         internal StandInUnit Find(string deviceID)
         {
             StandInUnit unit;
-            lock (mAttached)
-                mAttached.TryGetValue(deviceID, out unit);
+            mAttached.TryGetValue(deviceID, out unit);
             return unit;
         }
     }

@@ -41,8 +41,7 @@ namespace UnitStandIn
             if (mUnit == null)
                 return E_FAIL;
 
-            lock (mUnit)
-                mUnit.Files[filename] = (byte[])data.Clone();
+            mUnit.Files[filename] = (byte[])data.Clone();
             mLastResponseCode = MTPResponseCode.MTP_RESPONSE_OK;
             return HResult.S_OK;
         }
@@ -75,8 +74,7 @@ namespace UnitStandIn
                     object_buffer = VersionRecord();
                     break;
                 case 0x9007:
-                    lock (mUnit)
-                        mUnit.Restarts++;
+                    mUnit.Restarts++;
                     break;
                 default:
                     mLastResponseCode = MTPResponseCode.MTP_RESPONSE_OPERATION_NOT_SUPPORTED;
