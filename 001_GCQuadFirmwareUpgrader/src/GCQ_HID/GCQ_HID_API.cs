@@ -38,7 +38,7 @@ namespace GCQ_HID
 
                     // The first interface whose path contains the id wins, and the rest are not
                     // checked.
-                    if (path.IndexOf(vidPid) >= 0)
+                    if (path != null && path.IndexOf(vidPid) >= 0)
                     {
                         return path;
                     }

@@ -484,7 +484,7 @@ namespace GCQuad_Firmware_Upgrader
                 NagUser("AUTO-RESTART FAILED");
                 mNotice = "PLEASE TURN OFF YOUR DEVICE";
                 Dispatcher.BeginInvoke(new CompletionDelegate(this.ShowMessage), null);
-                while (!this.IsConnected())
+                while (this.IsConnected())
                 {
                     this.Connect();
                     Thread.Sleep(1000);
@@ -494,12 +494,12 @@ namespace GCQuad_Firmware_Upgrader
                 Dispatcher.BeginInvoke(new CompletionDelegate(this.ShowMessage), null);
             }
 
-            mStopwatch.Reset();
-            mStopwatch.Start();
+            Stopwatch sw = new Stopwatch();
+            sw.Start();
             bool userNagged = false;
             while (!this.IsConnected())
             {
-                if (mStopwatch.ElapsedMilliseconds >= mGCQRestartNag_milliseconds && !userNagged)
+                if (sw.ElapsedMilliseconds >= mGCQRestartNag_milliseconds && !userNagged)
                 {
                     mNotice = "PLEASE RESTART YOUR DEVICE";
                     Dispatcher.BeginInvoke(new CompletionDelegate(this.ShowMessage), null);
@@ -508,7 +508,7 @@ namespace GCQuad_Firmware_Upgrader
                 
                 // After 120 s the user is offered shutdown. Invoke blocks the worker until the
                 // dialog closes, and Cancel keeps waiting.
-                if(mStopwatch.ElapsedMilliseconds > (mGCQRestartNag_milliseconds*2))
+                if(sw.ElapsedMilliseconds > (mGCQRestartNag_milliseconds*2))
                 { // increased Min Time to 2 minutes from mGCQRestartNag_milliseconds
                     Dispatcher.Invoke(new Action(() => {
                         if (MessageBox.Show("Could not restart or reconnect to device. Application will now close!", "Firmware Upgrader", MessageBoxButton.OKCancel, MessageBoxImage.Hand) == MessageBoxResult.OK)
