@@ -134,6 +134,9 @@ namespace DeviceNet.Tests
             Assert.Equal(5.0, GCQRailData.Open(railPath).Voltage);
             Assert.Equal(-2.0, GCQRailData.Open(railPath).LEDBanks[0].Current);
             Assert.Equal(-2.0, GCQLEDBankData.Open(bankPath).Current);
+
+            GCQRailData plain = GCQRailData.Open(Text("{\"RailID\":\"RAIL6\",\"Voltage\":6,\"LEDBank\":[{\"CameraID\":\"CAM1\",\"Current\":3}]}"));
+            Assert.Equal(new[] { 6.0, 3.0 }, new[] { plain.Voltage, plain.LEDBanks[0].Current });
         }
 
         [Fact]

@@ -1,5 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 
 using DeviceNet.Channels.MTP;
 using DeviceNet.Devices;
@@ -114,6 +117,21 @@ namespace DeviceNet.Tests
             Assert.Contains("MTPChannelException: Failed", text);
             Assert.Contains("HResult: 0x00000000 S_OK", text);
             Assert.Contains("ResponseCode: 0x0000A005 GCQ_DSP_TIMEOUT", text);
+        }
+
+        [Fact]
+        public void ExceptionCodesSurviveSerialization()
+        {
+#pragma warning disable SYSLIB0050, SYSLIB0051
+            var sent = new MTPChannelException((HResult)unchecked((int)0x80070005), MTPResponseCode.GCQ_DSP_TIMEOUT, "Failed");
+            var info = new SerializationInfo(typeof(MTPChannelException), new FormatterConverter());
+            sent.GetObjectData(info, new StreamingContext());
+
+            var read = (MTPChannelException)Activator.CreateInstance(typeof(MTPChannelException),
+                BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { info, new StreamingContext() }, null);
+
+            Assert.Equal(new object[] { "Failed", sent.HRes, MTPResponseCode.GCQ_DSP_TIMEOUT },
+                new object[] { read.Message, read.HRes, read.ResponseCode });
         }
     }
 }

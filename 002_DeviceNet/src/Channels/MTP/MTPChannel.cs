@@ -10,6 +10,7 @@ namespace DeviceNet.Channels.MTP
     /// Carries both the Windows HRESULT and the device's MTP response code. ResponseCode is NULL
     /// when the failure was detected before a response was read.
     /// </summary>
+    [Serializable]
     public class MTPChannelException : Exception
     {
         private HResult hresult;
@@ -45,9 +46,17 @@ namespace DeviceNet.Channels.MTP
         {
             if (info != null)
             {
-                info.AddValue("HResult", hresult);
-                info.AddValue("ResponseCode", responseCode);
+                hresult = (HResult)info.GetValue("HRes", typeof(HResult));
+                responseCode = (MTPResponseCode)info.GetValue("ResponseCode", typeof(MTPResponseCode));
             }
+        }
+
+        public override void GetObjectData(System.Runtime.Serialization.SerializationInfo info,
+            System.Runtime.Serialization.StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("HRes", hresult);
+            info.AddValue("ResponseCode", responseCode);
         }
 
         /// <summary>

@@ -53,10 +53,9 @@ namespace DeviceNet.Devices.GCQ
 
                         case "Current":
                             {
-                                reader.Read();
-                                // The cast needs a JSON number with a decimal point; an integer
-                                // value arrives as long and throws.
-                                Current = (double)reader.Value;
+                                // ReadAsDouble also takes an integer value, which Json.NET
+                                // parses as long.
+                                Current = reader.ReadAsDouble().Value;
                                 break;
                             }
 

@@ -61,9 +61,9 @@ namespace DeviceNet.Devices.GCQ
                         reader.Read(); ID = (String)reader.Value;
                         break;
                     case "Voltage":
-                        // The cast expects a floating-point token; a whole number such as 5 is
-                        // parsed as an integer and this cast throws.
-                        reader.Read(); Voltage = (Double)reader.Value;
+                        // ReadAsDouble also takes a whole number such as 5, which Json.NET parses
+                        // as an integer.
+                        Voltage = reader.ReadAsDouble().Value;
                         break;
                     case "LEDBank":
                         if (!reader.Read() || reader.TokenType != JsonToken.StartArray)
