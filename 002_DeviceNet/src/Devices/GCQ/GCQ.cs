@@ -34,13 +34,13 @@ namespace DeviceNet.Devices.GCQ
         public GCQDeviceInfo RetrieveDeviceInfo()
         {
             byte[] data;
-            MTPResponseCode mTPResponseCode = MTPResponseCode.NULL;
+            MTPResponseCode responseCode = MTPResponseCode.NULL;
             var ret = mtpChannel.RetrieveObject((uint)MTPCommand.CMD_GET_DEVICE_INFO, 0, out data);
             // Short-circuit: the response code is read only when the HRESULT is S_OK, so a
             // transport failure is reported with response code NULL.
             if (ret != HResult.S_OK ||
-                (mTPResponseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
-                throw new MTPChannelException(ret, mTPResponseCode,
+                (responseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
+                throw new MTPChannelException(ret, responseCode,
                     "Failed to retrieve device info!");
 
             // The reply holds fixed-width ASCII fields padded with NULs: name 0–19, serial 20–27,
@@ -59,11 +59,11 @@ namespace DeviceNet.Devices.GCQ
         public GCQVersionData RetrieveVersionData()
         {
             byte[] data;
-            MTPResponseCode mTPResponseCode = MTPResponseCode.NULL;
+            MTPResponseCode responseCode = MTPResponseCode.NULL;
             var ret = mtpChannel.RetrieveObject((uint)MTPCommand.CMD_GET_VERSION, 0, out data);
             if (ret != HResult.S_OK ||
-                (mTPResponseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
-                throw new MTPChannelException(ret, mTPResponseCode,
+                (responseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
+                throw new MTPChannelException(ret, responseCode,
                     "Failed to retrieve version data!");
 
             // Five 32-bit words sit at offsets 0, 4, 8, 12 and 16 and are read in the host's byte
@@ -81,12 +81,12 @@ namespace DeviceNet.Devices.GCQ
         public void Reset()
         {
             byte[] data;
-            MTPResponseCode mTPResponseCode = MTPResponseCode.NULL;
+            MTPResponseCode responseCode = MTPResponseCode.NULL;
             // The reset is issued as a retrieve command, and any returned data is discarded.
             var ret = mtpChannel.RetrieveObject((uint)MTPCommand.CMD_RESET_GCQ, 0, out data);
             if (ret != HResult.S_OK ||
-                (mTPResponseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
-                throw new MTPChannelException(ret, mTPResponseCode,
+                (responseCode = mtpChannel.GetLastResponseCode()) != MTPResponseCode.MTP_RESPONSE_OK)
+                throw new MTPChannelException(ret, responseCode,
                     "Failed to reset GCQ!");
         }
 
@@ -105,10 +105,8 @@ namespace DeviceNet.Devices.GCQ
         {
             Guid WPD_CONTENT_TYPE_UNSPECIFIED = new Guid(0x28D8D31E, 0x249C, 0x454E, 0xAA, 0xBC, 0x34, 0x88, 0x31, 0x68, 0xE6, 0x34);
             Guid WPD_OBJECT_FORMAT_FIRMWARE = new Guid(0xB8020000, 0xAE6C, 0x4804, 0x98, 0xBA, 0xC5, 0x7B, 0x46, 0x96, 0x5F, 0xE7);
-            Guid content = WPD_CONTENT_TYPE_UNSPECIFIED;
-            Guid format = WPD_OBJECT_FORMAT_FIRMWARE;
 
-            HResult ret = mtpChannel.SendData(content, format, data, destinationFilename);
+            HResult ret = mtpChannel.SendData(WPD_CONTENT_TYPE_UNSPECIFIED, WPD_OBJECT_FORMAT_FIRMWARE, data, destinationFilename);
 
             if (ret != HResult.S_OK)
                 throw new MTPChannelException(ret, MTPResponseCode.NULL,
@@ -141,26 +139,26 @@ namespace DeviceNet.Devices.GCQ
             }
             set
             {
-                string[] blah = value.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] segments = value.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 // Both words are cleared first, so missing trailing segments read as zero.
                 // Segments past the fourth are ignored.
                 TivaFirmwareVersion = 0;
                 TivaBuildNumber = 0;
-                if (blah.Length >= 1)
+                if (segments.Length >= 1)
                 {
-                    TivaFirmwareVersion |= Convert.ToUInt32(blah[0]) << 24;
+                    TivaFirmwareVersion |= Convert.ToUInt32(segments[0]) << 24;
                 }
-                if (blah.Length >= 2)
+                if (segments.Length >= 2)
                 {
-                    TivaFirmwareVersion |= (Convert.ToUInt32(blah[1]) & 0xFF) << 16;
+                    TivaFirmwareVersion |= (Convert.ToUInt32(segments[1]) & 0xFF) << 16;
                 }
-                if (blah.Length >= 3)
+                if (segments.Length >= 3)
                 {
-                    TivaFirmwareVersion |= (Convert.ToUInt32(blah[2]) & 0xFFFF);
+                    TivaFirmwareVersion |= (Convert.ToUInt32(segments[2]) & 0xFFFF);
                 }
-                if (blah.Length >= 4)
+                if (segments.Length >= 4)
                 {
-                    TivaBuildNumber = Convert.ToUInt32(blah[3]);
+                    TivaBuildNumber = Convert.ToUInt32(segments[3]);
                 }
             }
         }
@@ -177,19 +175,19 @@ namespace DeviceNet.Devices.GCQ
             {
                 // Uses the same packing as TivaVersion but has no build number, so a fourth
                 // segment is ignored. Example: "1.2.300" gives 0x0102012C.
-                string[] blah = value.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] segments = value.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 RadioFirmwareVersion = 0;
-                if (blah.Length >= 1)
+                if (segments.Length >= 1)
                 {
-                    RadioFirmwareVersion |= Convert.ToUInt32(blah[0]) << 24;
+                    RadioFirmwareVersion |= Convert.ToUInt32(segments[0]) << 24;
                 }
-                if (blah.Length >= 2)
+                if (segments.Length >= 2)
                 {
-                    RadioFirmwareVersion |= (Convert.ToUInt32(blah[1]) & 0xFF) << 16;
+                    RadioFirmwareVersion |= (Convert.ToUInt32(segments[1]) & 0xFF) << 16;
                 }
-                if (blah.Length >= 3)
+                if (segments.Length >= 3)
                 {
-                    RadioFirmwareVersion |= (Convert.ToUInt32(blah[2]) & 0xFFFF);
+                    RadioFirmwareVersion |= (Convert.ToUInt32(segments[2]) & 0xFFFF);
                 }
             }
         }
