@@ -101,7 +101,7 @@ namespace DeviceNet.Devices.GCQ
                         default:
                             // Unknown properties are rejected, unlike GCQEEPROMData, which skips
                             // them.
-                            throw new JsonReaderException("Invalid property name: "+(string)reader.Value);
+                            throw new JsonReaderException("Invalid property name: " + reader.Value);
                     }
                 }
             }

@@ -91,7 +91,7 @@ namespace DeviceNet.Devices.GCQ
                             break;
 
                         default:
-                            throw new JsonReaderException("Invalid property name: "+(string)reader.Value);
+                            throw new JsonReaderException("Invalid property name: " + reader.Value);
                     }
                 }
             }

@@ -61,7 +61,7 @@ namespace DeviceNet.Devices.GCQ
 
                         default:
                             // Unknown properties are rejected rather than skipped.
-                            throw new JsonReaderException("Invalid property name: " + (string)reader.Value);
+                            throw new JsonReaderException("Invalid property name: " + reader.Value);
                     }
                 }
             }

@@ -75,7 +75,7 @@ namespace DeviceNet.Devices.GCQ
 
                         default:
                             // Unknown properties are rejected.
-                            throw new JsonReaderException("Invalid property name: "+(string)reader.Value);
+                            throw new JsonReaderException("Invalid property name: " + reader.Value);
                     }
                 }
             }
