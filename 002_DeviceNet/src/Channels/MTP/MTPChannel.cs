@@ -137,20 +137,20 @@ namespace DeviceNet.Channels.MTP
         public string[] GetAllDevices()
         {
             // Creates the Windows Portable Devices manager from its COM class ID.
-            PortableDeviceApiLib.PortableDeviceManager _deviceManager =
+            PortableDeviceApiLib.PortableDeviceManager deviceManager =
                 (PortableDeviceApiLib.PortableDeviceManager)Activator.CreateInstance(
                  Marshal.GetTypeFromCLSID(new Guid("0AF10CEC-2ECD-4B92-9581-34F6AE0637F3")));
 
-            _deviceManager.RefreshDeviceList();
+            deviceManager.RefreshDeviceList();
 
             // Retrieve the count of connected devices
             uint numDevices = 1;
             // A null array asks only for the count, which is written into numDevices. The second
             // call fills an array of that size, and with no devices the result is an empty array.
-            _deviceManager.GetDevices(null, ref numDevices);
+            deviceManager.GetDevices(null, ref numDevices);
             // Retrieve the devices' id
             string[] pnpDeviceIDs = new string[numDevices];
-            _deviceManager.GetDevices(pnpDeviceIDs, ref numDevices);
+            deviceManager.GetDevices(pnpDeviceIDs, ref numDevices);
 
             return pnpDeviceIDs;
         }
