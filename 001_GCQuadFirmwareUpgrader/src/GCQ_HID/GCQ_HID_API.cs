@@ -14,27 +14,27 @@ namespace GCQ_HID
         {
             string vidPid = "vid_2c79&pid_0120";
 
-            Guid myGuid;
-            Win32USB.HidD_GetHidGuid(out myGuid);
+            Guid hidGuid;
+            Win32USB.HidD_GetHidGuid(out hidGuid);
 
             // DIGCF_PRESENT limits the list to attached devices, and DIGCF_DEVICEINTERFACE lists
             // interfaces of the HID class GUID read above.
-            IntPtr hInter = Win32USB.SetupDiGetClassDevs(ref myGuid, null, IntPtr.Zero, (uint)(Win32USB.DIGCF_DEVICEINTERFACE | Win32USB.DIGCF_PRESENT));
+            IntPtr hInfoSet = Win32USB.SetupDiGetClassDevs(ref hidGuid, null, IntPtr.Zero, (uint)(Win32USB.DIGCF_DEVICEINTERFACE | Win32USB.DIGCF_PRESENT));
 
             try
             {
-                Win32USB.DeviceInterfaceData lwsInterfaceData = new Win32USB.DeviceInterfaceData();
-                lwsInterfaceData.Size = Marshal.SizeOf(lwsInterfaceData);
+                Win32USB.DeviceInterfaceData interfaceData = new Win32USB.DeviceInterfaceData();
+                interfaceData.Size = Marshal.SizeOf(interfaceData);
                 // Size must match the native structure size for this process's pointer width, so
                 // 64-bit processes add 4. If it does not match, enumeration returns false at once.
                 if (Marshal.SizeOf(typeof(IntPtr)) == 8)
-                    lwsInterfaceData.Size += 4;
+                    interfaceData.Size += 4;
 
                 uint deviceIndex = 0;
                 // Returns false once deviceIndex passes the last interface, which ends the loop.
-                while (Win32USB.SetupDiEnumDeviceInterfaces(hInter, IntPtr.Zero, ref myGuid, deviceIndex, ref lwsInterfaceData))
+                while (Win32USB.SetupDiEnumDeviceInterfaces(hInfoSet, IntPtr.Zero, ref hidGuid, deviceIndex, ref interfaceData))
                 {
-                    string path = GetDevicePath(hInter, ref lwsInterfaceData);
+                    string path = GetDevicePath(hInfoSet, ref interfaceData);
 
                     // The first interface whose path contains the id wins, and the rest are not
                     // checked.
@@ -48,7 +48,7 @@ namespace GCQ_HID
             finally
             {
                 // Runs on every exit, including the early return.
-                Win32USB.SetupDiDestroyDeviceInfoList(hInter);
+                Win32USB.SetupDiDestroyDeviceInfoList(hInfoSet);
             }
             // An empty string, not null, means no matching device.
             return "";
