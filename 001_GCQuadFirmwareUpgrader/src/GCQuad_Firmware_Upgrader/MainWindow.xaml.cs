@@ -243,14 +243,14 @@ namespace GCQuad_Firmware_Upgrader
 
             // RemoveEmptyEntries keeps "\r\n" pairs and blank lines from shifting the indices. The
             // resource needs at least three non-empty lines, or the indexing below throws.
-            var numRows = Properties.Resources.INFO.Split(new char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+            var infoLines = Properties.Resources.INFO.Split(new char[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
 
-            mNewVersion.TivaVersion = numRows[0];
+            mNewVersion.TivaVersion = infoLines[0];
 
-            mDetails = numRows[1];
+            mDetails = infoLines[1];
 
             // Invariant culture parses "90.5" the same way on every locale.
-            mProgressBarDuration_seconds = Convert.ToDouble(numRows[2], System.Globalization.CultureInfo.InvariantCulture);
+            mProgressBarDuration_seconds = Convert.ToDouble(infoLines[2], System.Globalization.CultureInfo.InvariantCulture);
 
             mNewVersion.RadioVersion = Properties.Resources.RedpineFW;
         }
@@ -742,7 +742,7 @@ namespace GCQuad_Firmware_Upgrader
         /// <param name="e"></param>
         private void ConnectionTimerTick(object sender, EventArgs e)
         {
-            if (((double)(mStopwatch.ElapsedMilliseconds) * 0.001d) >= mConnectPollingInterval_seconds)
+            if ((mStopwatch.ElapsedMilliseconds * 0.001d) >= mConnectPollingInterval_seconds)
             {
                 Connect();
                 ShowConnectionStatus();
